@@ -1,0 +1,186 @@
+using System;
+using System.Linq;
+using System.Data;
+using System.Text;
+using System.Data.SqlClient;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using calviFen.StandAlone.Resources.Class;
+using lantaFen.Resources.Class.Abstract;
+
+namespace lantaFen
+{
+    /// <summary>
+    /// Imports the ICMS rate lines of a Z reduction and ties each one to the reduction row that was
+    /// just saved.
+    /// </summary>
+    public class ImportacaoReducaoZICMS : ImportacaoVendasPDV
+    {
+        /// <summary>
+        /// Set by the caller from the reduction's file data; items 1 to 3 are used to narrow the
+        /// file search.
+        /// </summary>
+        public string[] DadosDoArquivoDaReducao { get; set; }
+
+
+        public override Dictionary<string, string> Importacao
+        {
+            get
+            {
+                return new Dictionary<string, string>
+                {
+                    { "TBL_PDV_REDUCAO_Z_ALIQUOTAS_ICMS", "ICMSReducaoZ_"}
+                };
+            }
+        }
+        protected override IEnumerable<string> ChavesDeConsulta
+        {
+            get
+            {
+                return new List<string>
+                {
+                    "CD_LANCAMENTO"
+                };
+            }
+        }
+
+        /// <summary>
+        /// Rows that already exist are never updated here.
+        /// </summary>
+        protected override void Atualizar(string tabela, Dictionary<string, object> dados)
+        {
+            // não implementado
+        }
+
+        /// <summary>
+        /// Builds a parameterised INSERT from one record; null values are left out, so the database
+        /// default applies to those columns.
+        /// </summary>
+        protected override SqlCommand InserirNovoRegistro(string tabela, Dictionary<string, object> dados)
+        {
+            var cmd = new SqlCommand();
+            StringBuilder colunas = new StringBuilder();
+            StringBuilder bindTags = new StringBuilder();
+
+            try
+            {
+                cmd = CnBanco.CreateCommand();
+
+                foreach (KeyValuePair<string, object> item in dados)
+                {
+                    try
+                    {
+                        // VERIFICA SE O VALOR É NULO
+                        if (item.Value != null)
+                        {
+                            // CD_LANCAMENTO from the file is replaced by the key of the parent
+                            // reduction, so every rate line points to the reduction saved in this
+                            // run.
+                            if ("CD_LANCAMENTO".Equals(item.Key))
+                            {
+                                // The leading-comma logic only covers this key; if another column
+                                // comes first, the list starts with a comma and the SQL is
+                                // malformed.
+                                if (string.IsNullOrWhiteSpace(colunas.ToString()))
+                                {
+                                    colunas.Append(string.Format(@"{0}", item.Key));
+                                    bindTags.Append(string.Format(@"@{0}", item.Key));
+                                }
+                                else
+                                {
+                                    colunas.Append(string.Format(",\n{0}", item.Key));
+                                    bindTags.Append(string.Format(",\n@{0}", item.Key));
+                                }
+
+                                cmd.Parameters.Add(new SqlParameter
+                                {
+                                    ParameterName = string.Format("@{0}", item.Key),
+                                    Value = Cd_Lancamento_ReducaoZ
+                                });
+
+                            }
+                            else if (Chaves.Where(c => c.Coluna.Contains(item.Key) && c.Identity == true).ToList().Count == 0)
+                            {
+                                colunas.Append(string.Format(",\n{0}", item.Key));
+                                bindTags.Append(string.Format(",\n@{0}", item.Key));
+                                // SE CAMPO FOR IDENTIDADE NÃO SALVA NO BANCO POIS NESSE CASO É GERADO
+                                // AUTOMATICAMENTE PELO SQL SERVER
+
+                                if ("CD_MATERIAL".Equals(item.Key))
+                                {
+                                    Cd_Material = Convert.ToInt32(item.Value);
+                                }
+
+                                // A bit column is true only when the value is exactly the string
+                                // "1"; any other value, including "true" or the number 1, gives
+                                // false.
+                                if (TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)] == SqlDbType.Bit)
+                                {
+                                    cmd.Parameters.Add(new SqlParameter
+                                    {
+                                        ParameterName = string.Format("@{0}", item.Key),
+                                        SqlDbType = TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)],
+                                        Value = ("1".Equals(item.Value) ? true : false)
+                                    });
+                                }
+                                else if (TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)] == SqlDbType.Real)
+                                {
+                                    cmd.Parameters.Add(new SqlParameter
+                                    {
+                                        ParameterName = string.Format("@{0}", item.Key),
+                                        Value = item.Value
+                                    });
+                                }
+                                else
+                                {
+                                    cmd.Parameters.Add(new SqlParameter
+                                    {
+                                        ParameterName = string.Format("@{0}", item.Key),
+                                        SqlDbType = TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)],
+                                        Value = item.Value
+                                    });
+                                }
+
+                            }
+
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        // The column name is added to the message so a failing record shows which
+                        // field caused it.
+                        throw new Exception(string.Format("Erro no Campo: {0} - {1}", item.Key, e.Message));
+                    }
+                }
+
+                cmd.CommandText = string.Format("INSERT INTO {0} ({1}) \n\tVALUES ({2})", tabela, colunas.ToString(), bindTags.ToString());
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message);
+            }
+            finally
+            {
+                // The connection is closed once the command is built; the caller has to open it
+                // again before running the command.
+                CnBanco.Close();
+            }
+
+            return cmd;
+        }
+
+        /// <summary>
+        /// Narrows the files to those of this reduction: prefix plus items 1 to 3, so ICMSReducaoZ
+        /// with A, B, C becomes "ICMSReducaoZ_A_B_C_".
+        /// </summary>
+        protected override List<string> ObterListaDeArquivos(string arquivo)
+        {
+            string filtro = string.Format(@"{0}{1}_{2}_{3}_",
+                string.Format(@"{0}", arquivo.EndsWith("_") ? arquivo : (arquivo + "_")),
+                DadosDoArquivoDaReducao[1],
+                DadosDoArquivoDaReducao[2],
+                DadosDoArquivoDaReducao[3]);
+            return base.ObterListaDeArquivos(filtro);
+        }
+    }
+}
