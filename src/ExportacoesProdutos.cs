@@ -1,5 +1,4 @@
 using calviFen.StandAlone.Resources.Class.Abstract;
-using calviFen.StandAlone.Resources.Class.DTO;
 using calviFenZip;
 using System;
 using System.Data.SqlClient;

@@ -1,7 +1,5 @@
-using calviFen.StandAlone.Controllers;
 using calviFen.StandAlone.Resources.Class;
 using calviFen.StandAlone.Resources.Class.Abstract;
-using calviFen.StandAlone.Resources.Class.Models.Util;
 using System;
 using System.Data.SqlClient;
 using System.IO;

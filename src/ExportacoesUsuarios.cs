@@ -40,12 +40,11 @@ namespace lantaFen
                 else if (ArquivoIntegrar)
                 {
                     DateTime data = DateTime.Now;
-                    // The timestamped incremental name goes only into the local Data, so NomeZip
-                    // is never set on the incremental path and the check below sees its earlier
-                    // value or null.
-                    string Data = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
-                    Data = Configuracoes.CaminhoExportacao + "\\Usuarios_" + Data + ".zip";
-                    CompressDirectory(Data, "", CaminhoArquivos);
+                    // The timestamped incremental name goes into NomeZip, which the check below
+                    // validates.
+                    NomeZip = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
+                    NomeZip = Configuracoes.CaminhoExportacao + "\\Usuarios_" + NomeZip + ".zip";
+                    CompressDirectory(NomeZip, "", CaminhoArquivos);
                 }
                 if (!ArquivoOK(NomeZip))
                 {

@@ -44,8 +44,8 @@ namespace lantaFen
         }
 
         /// <summary>
-        /// Unlike the ICMS import, CD_PDV gets this instance's Cd_PDV and CD_LANCAMENTO from the
-        /// file is kept as it is.
+        /// As in the ICMS import, CD_LANCAMENTO from the file is replaced by the key of the parent
+        /// reduction.
         /// </summary>
         protected override SqlCommand InserirNovoRegistro(string tabela, Dictionary<string, object> dados)
         {
@@ -64,7 +64,7 @@ namespace lantaFen
                         // VERIFICA SE O VALOR É NULO
                         if (item.Value != null)
                         {
-                            if ("CD_PDV".Equals(item.Key))
+                            if ("CD_LANCAMENTO".Equals(item.Key))
                             {
                                 if (string.IsNullOrWhiteSpace(colunas.ToString()))
                                 {
@@ -80,7 +80,7 @@ namespace lantaFen
                                 cmd.Parameters.Add(new SqlParameter
                                 {
                                     ParameterName = string.Format("@{0}", item.Key),
-                                    Value = Cd_PDV
+                                    Value = Cd_Lancamento_ReducaoZ
                                 });
 
                             }
@@ -149,6 +149,19 @@ namespace lantaFen
             }
 
             return cmd;
+        }
+
+        /// <summary>
+        /// Narrows the files to those of this reduction, as the ICMS import does.
+        /// </summary>
+        protected override List<string> ObterListaDeArquivos(string arquivo)
+        {
+            string filtro = string.Format(@"{0}{1}_{2}_{3}_",
+                string.Format(@"{0}", arquivo.EndsWith("_") ? arquivo : (arquivo + "_")),
+                DadosDoArquivoDaReducao[1],
+                DadosDoArquivoDaReducao[2],
+                DadosDoArquivoDaReducao[3]);
+            return base.ObterListaDeArquivos(filtro);
         }
     }
 }

@@ -2,6 +2,7 @@ using lantaFen.Resources.Class.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq.Mapping;
+using System.Data.SqlClient;
 using System.Linq;
 
 namespace lantaFen.Resources.Class
@@ -38,9 +39,9 @@ namespace lantaFen.Resources.Class
         /// <summary>
         /// Creates a throwaway instance only to read the table name from T's attribute.
         /// </summary>
-        public static IEnumerable<T> GetAll(String filter = null)
+        public static IEnumerable<T> GetAll(String filter = null, params SqlParameter[] parametros)
         {
-            return new List<T>().GetData(new Repositorio<T>().Tabela,filter);
+            return new List<T>().GetData(new Repositorio<T>().Tabela,filter, parametros);
         }
 
         #endregion

@@ -3,6 +3,7 @@ using calviFen.StandAlone.Resources.Class.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Linq.Mapping;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
@@ -15,7 +16,7 @@ namespace lantaFen.Resources.Class.Extensions
         /// Returns a new sequence of T built from every row of the table; the incoming sequence is
         /// never read, only replaced.
         /// </summary>
-        public static IEnumerable<T> GetData<T>(this IEnumerable<T> value, String Tabela, String Filtro = null) where T : class, new()
+        public static IEnumerable<T> GetData<T>(this IEnumerable<T> value, String Tabela, String Filtro = null, params SqlParameter[] Parametros) where T : class, new()
         {
             String sql = String.Format("SELECT * FROM {0}", Tabela);
             XMLConfiguracoes xmlDados = new XMLConfiguracoes();
@@ -27,7 +28,8 @@ namespace lantaFen.Resources.Class.Extensions
             {
                 var item = new T();
 
-                // The filter is appended verbatim after WHERE, so it must already be valid SQL.
+                // The filter is appended verbatim after WHERE, so it must already be valid SQL;
+                // its values come as Parametros.
                 if (!String.IsNullOrWhiteSpace(Filtro))
                 {
                     sql = String.Format("{0} WHERE {1}", sql, Filtro);
@@ -39,6 +41,7 @@ namespace lantaFen.Resources.Class.Extensions
                 var command = basedados.CnBanco.CreateCommand();
 
                 command.CommandText = sql;
+                command.Parameters.AddRange(Parametros);
 
                 using (IDataReader reader = basedados.ExecuteReader(command))
                 {
@@ -86,7 +89,8 @@ namespace lantaFen.Resources.Class.Extensions
         }
 
         /// <summary>
-        /// Returns false on every path that does not throw.
+        /// Writes the object as a row of the table its [Table] attribute names, its values as
+        /// parameters; returns whether a row was written.
         /// </summary>
         public static Boolean Save<T>(this T value, params String[] keys)
         {
@@ -102,13 +106,22 @@ namespace lantaFen.Resources.Class.Extensions
                 // itself.
                 var itensClasse = GetAllProperties(value.GetType()).ToList();
 
+                String tabela = ((TableAttribute)value.GetType().GetCustomAttributes(typeof(TableAttribute), false).First()).Name;
+                var colunas = SqlHelper.ObterEsquemaDaTabela(command.Connection, tabela).Rows.Cast<DataRow>().ToList();
+                var campos = new List<String>();
+
                 foreach (var item in itensClasse)
                 {
                     try
                     {
-                        item.GetValue(value, null);
+                        // The identity column and null values are left out of the row.
+                        Object valor = item.GetValue(value, null);
 
-                        item.GetValue(value, null);
+                        if (valor != null && !colunas.Any(c => item.Name.Equals(c["ColumnName"]) && (Boolean)c["IsIdentity"]))
+                        {
+                            campos.Add(item.Name);
+                            command.Parameters.AddWithValue("@" + item.Name, valor);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -116,10 +129,17 @@ namespace lantaFen.Resources.Class.Extensions
                         throw new Exception(String.Format("Erro ao tentar setar o valor '{0}' no campo '{1}': Descrição do Erro: {2}", item.GetValue(value, null), item.Name, ex.Message));
                     }
                 }
+
+                command.CommandText = String.Format("INSERT INTO {0} ({1}) VALUES ({2})", tabela, String.Join(", ", campos), String.Join(", ", campos.Select(c => "@" + c)));
+                retorno = command.ExecuteNonQuery() > 0;
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
+            }
+            finally
+            {
+                command.Connection.Close();
             }
 
             return retorno;
