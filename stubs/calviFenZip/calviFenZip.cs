@@ -1,5 +1,6 @@
 // Stand-in for the maker's calviFenZip library, which cannot be had here: the zip helpers that the
 // project calls, with only the members it calls, doing the real work on System.IO.Compression.
+// The project joins its paths with backslashes; every path is taken with them as separators.
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -9,9 +10,14 @@ namespace calviFenZip
 {
     public static class DiversosExtrair
     {
+        internal static string Caminho(string caminho)
+        {
+            return caminho.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         public static void CriarDiretorio(string diretorio)
         {
-            Directory.CreateDirectory(diretorio);
+            Directory.CreateDirectory(Caminho(diretorio));
         }
 
         /// <summary>
@@ -19,7 +25,7 @@ namespace calviFenZip
         /// </summary>
         public static List<string> RetornarArquivosDiretorio(string diretorio)
         {
-            return Directory.GetFiles(diretorio, "*.zip").OrderBy(a => a).ToList();
+            return Directory.GetFiles(Caminho(diretorio), "*.zip").OrderBy(a => a).ToList();
         }
 
         /// <summary>
@@ -28,6 +34,8 @@ namespace calviFenZip
         /// </summary>
         public static void MoverArquivoUnico(string arquivo, string diretorio)
         {
+            arquivo = Caminho(arquivo);
+            diretorio = Caminho(diretorio);
             Directory.CreateDirectory(diretorio);
             string destino = Path.Combine(diretorio, Path.GetFileName(arquivo));
             DeletarArquivo(destino);
@@ -40,11 +48,12 @@ namespace calviFenZip
         /// </summary>
         public static void DescompactarArquivosparaDiretorio(string arquivoZip, string diretorio)
         {
+            arquivoZip = Caminho(arquivoZip);
             using (ZipArchive zip = ZipFile.OpenRead(arquivoZip))
             {
                 foreach (ZipArchiveEntry entrada in zip.Entries.Where(e => e.Name.Length > 0))
                 {
-                    string destino = Path.Combine(diretorio, entrada.FullName);
+                    string destino = Path.Combine(Caminho(diretorio), entrada.FullName);
                     Directory.CreateDirectory(Path.GetDirectoryName(destino));
                     entrada.ExtractToFile(destino, true);
                 }
@@ -57,6 +66,7 @@ namespace calviFenZip
         /// </summary>
         public static void LimparDiretorio(string diretorio)
         {
+            diretorio = Caminho(diretorio);
             if (Directory.Exists(diretorio))
                 Directory.Delete(diretorio, true);
             Directory.CreateDirectory(diretorio);
@@ -64,6 +74,7 @@ namespace calviFenZip
 
         public static void DeletarArquivo(string arquivo)
         {
+            arquivo = Caminho(arquivo);
             if (File.Exists(arquivo))
                 File.Delete(arquivo);
         }
@@ -77,8 +88,9 @@ namespace calviFenZip
         /// </summary>
         public static void CompressDirectory(string arquivoZip, string pastaNoZip, string diretorio)
         {
+            arquivoZip = DiversosExtrair.Caminho(arquivoZip);
             DiversosExtrair.DeletarArquivo(arquivoZip);
-            string raiz = Path.GetFullPath(diretorio).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string raiz = Path.GetFullPath(DiversosExtrair.Caminho(diretorio)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             using (ZipArchive zip = ZipFile.Open(arquivoZip, ZipArchiveMode.Create))
             {
                 foreach (string arquivo in Directory.GetFiles(raiz, "*", SearchOption.AllDirectories).OrderBy(a => a))
@@ -97,7 +109,7 @@ namespace calviFenZip
         /// </summary>
         public static bool ArquivoOK(string arquivoZip)
         {
-            if (arquivoZip == null || !File.Exists(arquivoZip))
+            if (arquivoZip == null || !File.Exists(arquivoZip = DiversosExtrair.Caminho(arquivoZip)))
                 return false;
             try
             {

@@ -72,9 +72,12 @@ namespace calviFen.StandAlone.Resources.Class.Abstract
             }
         }
 
+        /// <summary>
+        /// Writes the text to the path, whose parts may be joined with backslashes.
+        /// </summary>
         protected void GeraArquivo(string caminho, string conteudo)
         {
-            File.WriteAllText(caminho, conteudo);
+            File.WriteAllText(caminho.Replace('\\', Path.DirectorySeparatorChar), conteudo);
         }
     }
 }
