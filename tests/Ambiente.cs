@@ -27,7 +27,8 @@ namespace lantaFen.Tests
             "TBL_PDV_DEMAIS_DOCUMENTOS", "TBL_NFCE_INUTILIZADAS", "TBL_EMPRESAS_FILIAIS_SERIE_NOTAS", "TBL_PDV_LOG_STANDALONE",
             "TBL_MATERIAIS_ESTOQUE", "TBL_MATERIAIS", "TBL_PDV_IMPRESSORAS", "TBL_PDV_CONFIGURACOES", "TBL_PDV_IMPRESSORAS_MODELOS",
             "TBL_FINANCEIRO_FORMAS_PAGAMENTO", "TBL_ENTIDADES", "TBL_ENDERECO_ESTADOS", "TBL_ENDERECO_CIDADES",
-            "TBL_TABELA_PRECOS", "TBL_TABELA_PRECOS_ITENS", "TBL_USUARIOS", "TBL_USUARIOS_GRUPO", "TBL_CME", "TBL_EMPRESAS"
+            "TBL_TABELA_PRECOS", "TBL_TABELA_PRECOS_ITENS", "TBL_USUARIOS", "TBL_USUARIOS_GRUPO", "TBL_CME", "TBL_EMPRESAS",
+            "TBL_EMPRESAS_FILIAIS", "TBL_MATERIAIS_MARCA", "TBL_PDV_STANDALONE_REGISTROS_EXCLUIDOS"
         };
 
         private readonly string PastaAnterior = Directory.GetCurrentDirectory();
@@ -143,7 +144,7 @@ namespace lantaFen.Tests
         protected static List<string> Entradas(string zip)
         {
             using (ZipArchive pacote = ZipFile.OpenRead(zip))
-                return pacote.Entries.Select(e => e.FullName).OrderBy(e => e).ToList();
+                return pacote.Entries.Select(e => e.FullName).OrderBy(e => e, StringComparer.Ordinal).ToList();
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the maker's calviFenZip library, which cannot be had here: the zip helpers that the
 // project calls, with only the members it calls, doing the real work on System.IO.Compression.
 // The project joins its paths with backslashes; every path is taken with them as separators.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -121,8 +122,9 @@ namespace calviFenZip
                 }
                 return true;
             }
-            catch (InvalidDataException)
+            catch (Exception e) when (e is InvalidDataException || e is IOException)
             {
+                // Mono's deflate reports corrupt data as an IOException.
                 return false;
             }
         }
