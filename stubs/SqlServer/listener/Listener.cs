@@ -1,5 +1,7 @@
 // Stand-in for the ERP's SQL Server: a small TDS 7.4 server (no TLS) for System.Data.SqlClient that
-// runs every statement on PostgreSQL, one PostgreSQL session per TDS connection.
+// runs every statement on PostgreSQL. Like SQL Server, it keeps idle connections cheap (the project
+// leaves many open): each request takes a PostgreSQL session from Npgsql's pool, which resets it
+// when it goes back, and @@IDENTITY is the last identity generated on the TDS connection.
 // Usage: dotnet Listener.dll [--listen 127.0.0.1:1433] [--postgres 127.0.0.1:5432]
 using System;
 using System.Collections.Generic;
@@ -61,7 +63,8 @@ sealed class Session
     readonly int pgPort;
     readonly int spid = 50 + Interlocked.Increment(ref connections) % 30000;
     int packetSize = 4096;
-    NpgsqlConnection pg;
+    string pgConnection;
+    long? identity;
 
     public Session(TcpClient client, string pgHost, int pgPort)
     {
@@ -82,7 +85,7 @@ sealed class Session
                 if (data == null) break;
                 if (type == 0x12) await SendAsync(Prelogin());
                 else if (type == 0x10) { if (!await LoginAsync(data)) break; }
-                else if (pg == null) throw new InvalidDataException($"message type 0x{type:X2} before login");
+                else if (pgConnection == null) throw new InvalidDataException($"message type 0x{type:X2} before login");
                 else if (type == 0x01) await SendAsync(await ExecuteAsync(SqlBatchText(data), null, false));
                 else if (type == 0x03) await SendAsync(await RpcAsync(data));
                 else if (type == 0x06) { var w = new Tokens(); w.Done(Done, DoneAttn, 0, 0); await SendAsync(w); }
@@ -95,7 +98,6 @@ sealed class Session
         }
         finally
         {
-            pg?.Dispose();
             client.Dispose();
         }
     }
@@ -178,19 +180,18 @@ sealed class Session
         var cs = new NpgsqlConnectionStringBuilder
         {
             Host = pgHost, Port = pgPort, Username = user, Password = Encoding.Unicode.GetString(password),
-            Pooling = true, MaxPoolSize = 1000, // PostgreSQL's max_connections is the limit that counts
+            Pooling = true,
         };
         if (database.Length > 0) cs.Database = database;
         var w = new Tokens();
         try
         {
-            pg = new NpgsqlConnection(cs.ConnectionString);
+            await using var pg = new NpgsqlConnection(cs.ConnectionString);
             await pg.OpenAsync();
+            database = pg.Database;
         }
         catch (Exception e)
         {
-            pg?.Dispose();
-            pg = null;
             w.Error(18456, 14, Message(e));
             w.Done(Done, DoneError, 0, 0);
             await SendAsync(w);
@@ -199,7 +200,7 @@ sealed class Session
         }
 
         int size = requestedSize >= 512 && requestedSize <= 32767 ? requestedSize : 4096;
-        w.EnvChange(1, Tokens.BVarChar(pg.Database), Tokens.BVarChar("master"));
+        w.EnvChange(1, Tokens.BVarChar(database), Tokens.BVarChar("master"));
         w.EnvChange(4, Tokens.BVarChar(size.ToString(CultureInfo.InvariantCulture)), Tokens.BVarChar("4096"));
         w.EnvChange(7, new byte[] { 5 }.Concat(Collation).ToArray(), new byte[] { 0 });
         var ack = new Tokens();
@@ -210,6 +211,7 @@ sealed class Session
         w.Done(Done, 0, 0, 0);
         await SendAsync(w);
         packetSize = size;
+        pgConnection = cs.ConnectionString;
         return true;
     }
 
@@ -257,11 +259,15 @@ sealed class Session
         byte done = rpc ? DoneInProc : Done;
         try
         {
+            await using var pg = new NpgsqlConnection(pgConnection);
+            await pg.OpenAsync();
             foreach (var (sql, args) in Tsql.Translate(text, parameters))
             {
                 await using var cmd = new NpgsqlCommand(sql, pg);
                 foreach (var arg in args)
-                    cmd.Parameters.Add(arg is byte[]
+                    cmd.Parameters.Add(arg == Tsql.Identity
+                        ? new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Bigint, Value = (object)identity ?? DBNull.Value }
+                        : arg is byte[]
                         ? new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Bytea, Value = arg }
                         : new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = arg ?? DBNull.Value });
                 await using var reader = await cmd.ExecuteReaderAsync();
@@ -270,19 +276,22 @@ sealed class Session
                     await reader.CloseAsync();
                     int affected = reader.RecordsAffected;
                     w.Done(done, (ushort)(DoneMore | (affected >= 0 ? DoneCount : 0)), 0, Math.Max(affected, 0));
-                    continue;
                 }
-                var schema = reader.GetColumnSchema();
-                var rows = new List<object[]>();
-                while (await reader.ReadAsync())
+                else
                 {
-                    var row = new object[reader.FieldCount];
-                    reader.GetValues(row);
-                    rows.Add(row);
+                    var schema = reader.GetColumnSchema();
+                    var rows = new List<object[]>();
+                    while (await reader.ReadAsync())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+                    await reader.CloseAsync();
+                    await WriteResultAsync(w, pg, schema, rows);
+                    w.Done(done, DoneMore | DoneCount, 0xC1, rows.Count);
                 }
-                await reader.CloseAsync();
-                await WriteResultAsync(w, schema, rows);
-                w.Done(done, DoneMore | DoneCount, 0xC1, rows.Count);
+                identity = await LastIdentityAsync(pg) ?? identity;
             }
         }
         catch (Exception e)
@@ -301,13 +310,28 @@ sealed class Session
         return w;
     }
 
+    // The identity the session generated last, if it generated one (a pooled session comes back
+    // reset, so what lastval() sees was generated by this request).
+    static async Task<long?> LastIdentityAsync(NpgsqlConnection pg)
+    {
+        try
+        {
+            await using var cmd = new NpgsqlCommand("SELECT lastval()", pg);
+            return (long)await cmd.ExecuteScalarAsync();
+        }
+        catch (PostgresException e) when (e.SqlState == "55000")
+        {
+            return null;
+        }
+    }
+
     static string Message(Exception e) => e is PostgresException p ? p.MessageText : e.Message;
 
     // ---- results ----
 
     enum Kind { Int4, Int8, Bit, Decimal, Real, Float, DateTime, NVarChar, VarBinary }
 
-    async Task WriteResultAsync(Tokens w, IList<NpgsqlDbColumn> schema, List<object[]> rows)
+    static async Task WriteResultAsync(Tokens w, NpgsqlConnection pg, IList<NpgsqlDbColumn> schema, List<object[]> rows)
     {
         // nullability and identity from pg_attribute, on this same session
         var flags = new Dictionary<(long, int), (bool, bool)>();

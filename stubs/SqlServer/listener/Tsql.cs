@@ -13,6 +13,9 @@ static class Tsql
     static readonly Regex InformationSchema = new(@"\[?\bINFORMATION_SCHEMA\]?\.", RegexOptions.IgnoreCase);
     static readonly Regex Exec = new(@"^\s*EXEC(?:UTE)?\s+([\w.$#]+)\s*(.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
+    // Stands in the arguments for @@IDENTITY, whose value the session gives when it runs.
+    public static readonly object Identity = new();
+
     // parameters: name without '@' -> value (string, byte[] or null); null for a plain batch.
     public static List<(string Sql, List<object> Args)> Translate(string text, Dictionary<string, object> parameters)
     {
@@ -70,7 +73,10 @@ static class Tsql
                 for (j = start; j < n && (char.IsLetterOrDigit(text[j]) || text[j] is '_' or '#' or '$'); j++) { }
                 string name = text.Substring(start, j - start);
                 if (global && name.Equals("IDENTITY", StringComparison.OrdinalIgnoreCase))
-                    sql.Append("lastval()");
+                {
+                    args.Add(Identity);
+                    sql.Append('$').Append(args.Count);
+                }
                 else if (!global && parameters != null && parameters.TryGetValue(name, out var value))
                 {
                     if (!numbers.TryGetValue(name, out int number))

@@ -1,22 +1,37 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 
 namespace calviFen.StandAlone.Resources.Class.Abstract
 {
     /// <summary>
     /// The settings and the ERP database. Each CnBanco access returns a new, open connection, so
-    /// a connection closed by one call never breaks a command made on another.
+    /// a connection closed by one call never breaks a command made on another; the object keeps
+    /// them until FecharConexoes.
     /// </summary>
     public abstract class BancoDeDados
     {
+        private readonly List<SqlConnection> Conexoes = new List<SqlConnection>();
+
         public XMLConfiguracoes Configuracoes { get; } = new XMLConfiguracoes();
 
         public SqlConnection CnBanco
         {
             get
             {
-                return new SqlHelper.SqlDb(GetType().Name, Configuracoes.Servidor, Configuracoes.NomeBanco, Configuracoes.Usuario, Configuracoes.Senha, 120).CnBanco;
+                SqlConnection conexao = new SqlHelper.SqlDb(GetType().Name, Configuracoes.Servidor, Configuracoes.NomeBanco, Configuracoes.Usuario, Configuracoes.Senha, 120).CnBanco;
+                Conexoes.Add(conexao);
+                return conexao;
             }
+        }
+
+        /// <summary>
+        /// Closes every connection CnBanco handed out; for when none of them is in use any more.
+        /// </summary>
+        protected void FecharConexoes()
+        {
+            Conexoes.ForEach(c => c.Dispose());
+            Conexoes.Clear();
         }
 
         public void GravarLog(string Erro, string ErroCompleto, string Funcao)

@@ -69,13 +69,18 @@ namespace calviFen.StandAlone.Resources.Class.Abstract
                     {
                         GravarLog(e.Message, e.ToString(), Path.GetFileName(arquivo));
                     }
+                    finally
+                    {
+                        FecharConexoes();
+                    }
                 }
             }
         }
 
         /// <summary>
         /// Reads the table's columns and keys, then each record of the file in file order; a
-        /// record that fails is logged under fileLog and the next one goes on.
+        /// record that fails is logged under fileLog and the next one goes on. The connections a
+        /// record opened are closed after it.
         /// </summary>
         protected virtual void ProcessarImportacaoDoArquivo(string TabelaDeTrabalho, string fileLog, string arquivo)
         {
@@ -102,6 +107,10 @@ namespace calviFen.StandAlone.Resources.Class.Abstract
                 catch (Exception e)
                 {
                     GravarLog(e.Message, e.ToString(), fileLog);
+                }
+                finally
+                {
+                    FecharConexoes();
                 }
             }
         }
