@@ -115,10 +115,11 @@ sealed class Session
             if (got == 0 && body.Length == 0) return (0, null);
             if (got < 8) throw new EndOfStreamException("connection closed inside a packet");
             if (body.Length == 0) type = header[0];
+            if ((header[1] & 0x18) != 0) identity = null; // RESETCONNECTION: a pooled connection's new user
             var data = new byte[(header[2] << 8 | header[3]) - 8];
             await net.ReadExactlyAsync(data);
             body.Write(data);
-            if ((header[1] & 0x01) != 0) return (type, body.ToArray()); // EOM; RESETCONNECTION bits ignored
+            if ((header[1] & 0x01) != 0) return (type, body.ToArray()); // EOM
         }
     }
 
