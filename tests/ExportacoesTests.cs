@@ -23,6 +23,21 @@ namespace lantaFen.Tests
         }
 
         [Fact]
+        public void ImpressorasIncrementalSemOsModelos()
+        {
+            Executar("INSERT INTO TBL_PDV_CONFIGURACOES (CD_IMPRESSORA, DT_ATUALIZACAO) VALUES (7, @p0)", new DateTime(2026, 3, 1));
+            Executar("INSERT INTO TBL_PDV_IMPRESSORAS_MODELOS (CD_MODELO, DT_ATUALIZACAO) VALUES (1, @p0)", new DateTime(2026, 3, 1));
+            Executar("INSERT INTO TBL_PDV_IMPRESSORAS (CD_IMPRESSORA, NR_SERIE, DT_ATUALIZACAO) VALUES (7, 'SER7', @p0), (8, 'SER8', @p1)", new DateTime(2026, 3, 1), new DateTime(2026, 1, 1));
+            var exportacao = new ExportacoesImpressoras();
+            exportacao.Configuracoes.TipoExportacao = 1;
+            exportacao.Configuracoes.DataExportacao = new DateTime(2026, 2, 1);
+
+            exportacao.ExportarDados();
+
+            Assert.Equal(new[] { "ConfiguracoesPDV.JSON", "Impressoras_7_SER7.JSON" }, Entradas(Assert.Single(Directory.GetFiles(Exportacao, "Impressoras_*.zip"))));
+        }
+
+        [Fact]
         public void ProdutosSoOsAtivosComOsValoresComoTexto()
         {
             Executar("INSERT INTO TBL_MATERIAIS (CD_MATERIAL, DS_MATERIAL, VL_VENDA, X_ATIVO, DT_CADASTRO) VALUES (10, 'ARROZ', 12.5, 1, @p0), (11, 'FEIJAO', 8, 0, @p0)", new DateTime(2026, 3, 5, 10, 0, 0));

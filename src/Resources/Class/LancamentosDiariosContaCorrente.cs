@@ -1,9 +1,7 @@
-using lantaFen.Resources.Class.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq.Mapping;
 using System.Data.SqlClient;
-using System.Linq;
 
 namespace lantaFen.Resources.Class
 {

@@ -1,6 +1,4 @@
-using lantaFen.Resources.Class.Extensions;
 using System;
-using System.Collections.Generic;
 using System.Data.Linq.Mapping;
 using System.Data.SqlClient;
 using System.Linq;
