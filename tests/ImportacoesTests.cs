@@ -23,9 +23,9 @@ namespace lantaFen.Tests
                 ($"CupomFiscal_S1_{numero}_{dia}.JSON", "TBL_PDV", new object[] { new {
                     CD_PDV = $"{terminal}", CD_EMPRESA = "1", CD_FILIAL = "1", CD_CLIENTE = "3", CD_STATUS = status, CD_USUARIO = "4", CD_USUARIOAT = "4",
                     CD_IMPRESSORA = "7", DT_LANCAMENTO = data.Substring(0, 10) + " 00:00:00", DT_CUPOM_FISCAL = data, NR_CUPOM_FISCAL = $"{numero}",
-                    VL_TOTAL_CUPOM = "30.00", NR_SERIE = "S1", X_DESCONTO = "0" } }),
+                    VL_TOTAL_CUPOM = "30.00", NR_SERIE = "S1", X_DESCONTO = "0", CD_REDUCAO_Z = (string)null } }),
                 ($"ItensCupomFiscal_S1_{numero}.JSON", "TBL_PDV_ITENS", new object[] {
-                    new { CD_ID = $"{terminal}1", CD_PDV = $"{terminal}", CD_ITEM = "1", CD_MATERIAL = "10", NR_QUANTIDADE = "2.0000", VL_UNITARIO = "10.00", VL_TOTAL = "20.00" },
+                    new { CD_ID = $"{terminal}1", CD_PDV = $"{terminal}", CD_ITEM = "1", CD_MATERIAL = "10", NR_QUANTIDADE = "2.0000", VL_UNITARIO = "10.00", VL_TOTAL = "20.00", DT_CADASTRO = (string)null },
                     new { CD_ID = $"{terminal}2", CD_PDV = $"{terminal}", CD_ITEM = "2", CD_MATERIAL = "11", NR_QUANTIDADE = "1.0000", VL_UNITARIO = "10.00", VL_TOTAL = "10.00" } }),
                 ($"FormasPagamentoCupomFiscal_S1_{numero}.JSON", "TBL_PDV_FORMAS_PAGAMENTO_MULTIPLAS", new object[] {
                     new { CD_ID = $"{terminal}1", CD_PDV = $"{terminal}", CD_FORMA_PAGAMENTO = "1", VL_PAGAMENTO = "20.00" },
@@ -101,6 +101,7 @@ namespace lantaFen.Tests
             Assert.Equal(96m, EstoqueDe(10));
             Assert.Equal(48m, EstoqueDe(11));
             Assert.Empty(Directory.GetFiles(Importacao, "*.JSON"));
+            Assert.Empty(Linhas("SELECT DS_ERRO FROM TBL_PDV_LOG_STANDALONE"));
         }
 
         [Fact]
@@ -175,13 +176,14 @@ namespace lantaFen.Tests
         public void SerieDeNotasAtualizadaPeloCodigo()
         {
             Executar("INSERT INTO TBL_EMPRESAS_FILIAIS_SERIE_NOTAS (CD_SERIE, CD_EMPRESA, CD_FILIAL, DS_SERIE, NR_ULTIMA_NSU) VALUES (5, 1, 1, 'NFCE', 10)");
-            Pacote("series", ("SeriesNota_S1.JSON", "TBL_EMPRESAS_FILIAIS_SERIE_NOTAS", new object[] { new { CD_SERIE = "5", CD_EMPRESA = "1", CD_FILIAL = "1", DS_SERIE = "NFCE 1", NR_ULTIMA_NSU = "42" } }));
+            Pacote("series", ("SeriesNota_S1.JSON", "TBL_EMPRESAS_FILIAIS_SERIE_NOTAS", new object[] { new { CD_SERIE = "5", CD_EMPRESA = "1", CD_FILIAL = "1", DS_SERIE = "NFCE 1", NR_ULTIMA_NSU = "42", DS_LOGOMARCA = (string)null } }));
             Diversos.DescompactarDiretorio();
 
             new ImportarSerieNotas().ImportarESalvar();
 
             var serie = Assert.Single(Linhas("SELECT CD_SERIE, DS_SERIE, NR_ULTIMA_NSU FROM TBL_EMPRESAS_FILIAIS_SERIE_NOTAS"));
             Assert.Equal(new object[] { 5, "NFCE 1", 42 }, serie.Values.ToArray());
+            Assert.Empty(Linhas("SELECT DS_ERRO FROM TBL_PDV_LOG_STANDALONE"));
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace calviFen.StandAlone.Resources.Class.Abstract
 
             foreach (JObject registro in conteudo.Properties().First().Value)
             {
-                Dictionary<string, object> dados = registro.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.Null ? null : (object)(string)p.Value);
+                Dictionary<string, object> dados = registro.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.Null ? DBNull.Value : (object)(string)p.Value);
                 try
                 {
                     if (VerificaSeRegistroExiste(TabelaDeTrabalho, dados))
