@@ -77,6 +77,7 @@ namespace lantaFen
                     }
 
                 }
+                dr.Close();
             }
             catch (Exception e)
             {

@@ -75,7 +75,7 @@ namespace lantaFen
                     else
                     {
                         Directory.Delete(CaminhoArquivos);
-                        if (CaminhoArquivos + ".zip" != null)
+                        if (!Validacoes.ArquivoOK(CaminhoArquivos + ".zip"))
                         {
                             calviFenZip.DiversosExtrair.DeletarArquivo(CaminhoArquivos + ".zip");
                         }
@@ -118,8 +118,8 @@ namespace lantaFen
 
                 if (Arquivo != null)
                 {
-                    // A direct cast, so a NULL NR_CPFCNPJ would throw here.
-                    string CPFCNPJ = (string)dr[1];
+                    // A NULL NR_CPFCNPJ gives an empty text.
+                    string CPFCNPJ = dr[1].ToString();
 
                     // Removing the separators keeps the file name to digits only, for example
                     // 12.345.678/0001-90 becomes 12345678000190.

@@ -58,7 +58,7 @@ namespace lantaFen
                     else
                     {
                         Directory.Delete(CaminhoArquivos);
-                        if (CaminhoArquivos + ".zip" != null)
+                        if (!Validacoes.ArquivoOK(CaminhoArquivos + ".zip"))
                         {
                             calviFenZip.DiversosExtrair.DeletarArquivo(CaminhoArquivos + ".zip");
                         }

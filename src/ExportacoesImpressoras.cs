@@ -57,7 +57,7 @@ namespace lantaFen
                     else
                     {
                         Directory.Delete(CaminhoArquivos);
-                        if (CaminhoArquivos + ".zip" != null)
+                        if (!Validacoes.ArquivoOK(CaminhoArquivos + ".zip"))
                         {
                             calviFenZip.DiversosExtrair.DeletarArquivo(CaminhoArquivos + ".zip");
                         }
@@ -157,12 +157,12 @@ namespace lantaFen
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                // Only the message is kept; the original exception type and stack trace are lost.
-                throw new Exception(e.Message);
+                // Passed on as it is, with its type and stack trace.
+                throw;
             }
-            finally { dr.Close(); dr = null; }
+            finally { if (dr != null) dr.Close(); dr = null; }
 
         }
     }

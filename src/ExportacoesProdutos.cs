@@ -101,7 +101,7 @@ namespace lantaFen
                     else
                     {
                         Directory.Delete(CaminhoArquivos);
-                        if (CaminhoArquivos + ".zip" != null)
+                        if (!Validacoes.ArquivoOK(CaminhoArquivos + ".zip"))
                         {
                             DiversosExtrair.DeletarArquivo(CaminhoArquivos + ".zip");
                         }

@@ -117,9 +117,9 @@ namespace lantaFen
                         // Directory.Delete without the recursive flag only removes an empty
                         // directory.
                         Directory.Delete(CaminhoArquivos);
-                        // A string concatenated with ".zip" is never null, so this condition is
-                        // always true and the delete below always runs in this branch.
-                        if (CaminhoArquivos + ".zip" != null)
+                        // The full package of an earlier run stays, unless it fails the same
+                        // check.
+                        if (!calviFenZip.Validacoes.ArquivoOK(CaminhoArquivos + ".zip"))
                         {
                             calviFenZip.DiversosExtrair.DeletarArquivo(CaminhoArquivos + ".zip");
                         }

@@ -56,7 +56,7 @@ namespace lantaFen
                     else
                     {
                         Directory.Delete(CaminhoArquivos);
-                        if (CaminhoArquivos + ".zip" != null)
+                        if (!ArquivoOK(CaminhoArquivos + ".zip"))
                         {
                             DeletarArquivo(CaminhoArquivos + ".zip");
                         }

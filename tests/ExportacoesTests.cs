@@ -57,11 +57,11 @@ namespace lantaFen.Tests
         {
             Executar("INSERT INTO TBL_ENDERECO_ESTADOS (CD_ESTADO, DS_UF) VALUES (1, 'SP')");
             Executar("INSERT INTO TBL_ENDERECO_CIDADES (CD_CIDADE, CD_ESTADO, DS_CIDADE) VALUES (100, 1, 'CAMPINAS')");
-            Executar("INSERT INTO TBL_ENTIDADES (CD_ENTIDADE, DS_ENTIDADE, NR_CPFCNPJ, X_ATIVO) VALUES (3, 'CLIENTE', '12.345.678/0001-90', 1)");
+            Executar("INSERT INTO TBL_ENTIDADES (CD_ENTIDADE, DS_ENTIDADE, NR_CPFCNPJ, X_ATIVO) VALUES (3, 'CLIENTE', '12.345.678/0001-90', 1), (4, 'SEM DOCUMENTO', NULL, 1)");
 
             new ExportacoesEntidades().ExportarDados();
 
-            Assert.Equal(new[] { "Entidade_3_12345678000190.JSON", "Estados.JSON", "Municipios_SP.JSON" }, Entradas(Zip("Entidades")));
+            Assert.Equal(new[] { "Entidade_3_12345678000190.JSON", "Entidade_4_.JSON", "Estados.JSON", "Municipios_SP.JSON" }, Entradas(Zip("Entidades")));
             Assert.Equal("CAMPINAS", Assert.Single(LinhasDoZip(Zip("Entidades"), "Municipios_SP.JSON"))["DS_CIDADE"]);
         }
 
@@ -139,16 +139,18 @@ namespace lantaFen.Tests
         }
 
         [Fact]
-        public void IncrementalSemMudancasNaoDeixaZip()
+        public void IncrementalSemMudancasNaoDeixaZipEGuardaOPacoteCompleto()
         {
             Executar("INSERT INTO TBL_TABELA_PRECOS (CD_TABELA_PRECO, DT_ATUALIZACAO) VALUES (1, @p0)", new DateTime(2026, 1, 15));
+            new ExportacoesTabelasPreco().ExportarDados();
             var exportacao = new ExportacoesTabelasPreco();
             exportacao.Configuracoes.TipoExportacao = 1;
             exportacao.Configuracoes.DataExportacao = new DateTime(2026, 2, 1);
 
             exportacao.ExportarDados();
 
-            Assert.Empty(Directory.GetFileSystemEntries(Exportacao));
+            Assert.Equal(new[] { Zip("TabelasPreco") }, Directory.GetFileSystemEntries(Exportacao));
+            Assert.Equal(new[] { "TabelaPrecoCabecalhos.JSON" }, Entradas(Zip("TabelasPreco")));
         }
     }
 }
