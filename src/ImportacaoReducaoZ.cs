@@ -85,8 +85,8 @@ namespace lantaFen
         {
             try
             {
-                // The update trigger is off during this bulk update; if an error is thrown before
-                // the end, it stays disabled.
+                // The update trigger is off during this bulk update; finally switches it back on,
+                // also after an error.
                 HabilitarOuDesabilitarTriggerRegAtualizarPDV(false);
                 var cmd = CnBanco.CreateCommand();
                 Int64 nr_DocumentoInicial = 0;
@@ -138,8 +138,6 @@ namespace lantaFen
                         }
                     }
                 }
-
-                HabilitarOuDesabilitarTriggerRegAtualizarPDV(true);
             }
             catch (Exception e)
             {
@@ -147,6 +145,7 @@ namespace lantaFen
             }
             finally
             {
+                HabilitarOuDesabilitarTriggerRegAtualizarPDV(true);
                 CnBanco.Close();
             }
         }

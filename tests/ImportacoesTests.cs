@@ -40,7 +40,7 @@ namespace lantaFen.Tests
             };
         }
 
-        private static (string, string, object[])[] ReducaoZ(string data, int inicial, int final, int terminal)
+        private static (string, string, object[])[] ReducaoZ(string data, int? inicial, int final, int terminal)
         {
             string dia = data.Replace("-", "");
             return new (string, string, object[])[]
@@ -105,6 +105,22 @@ namespace lantaFen.Tests
         }
 
         [Fact]
+        public void CupomQueNaoEntraFicaComSeusArquivosSemPassarOsFilhosAOutro()
+        {
+            Estoque();
+            Pacote("vendas", Cupom(1001, "2026-03-05 10:00:00").Concat(Cupom(1002, "2026-03-06 11:00:00", status: "A")).ToArray());
+            Diversos.DescompactarDiretorio();
+
+            new ImportacaoCupomFiscal().ImportarESalvar();
+
+            object cdPdv = Assert.Single(Linhas("SELECT CD_PDV FROM TBL_PDV"))["CD_PDV"];
+            Assert.Equal(2, Convert.ToInt32(Valor("SELECT COUNT(*) FROM TBL_PDV_ITENS WHERE CD_PDV = @p0", cdPdv)));
+            Assert.Equal(new[] { 2, 2, 1 }, new[] { "TBL_PDV_ITENS", "TBL_PDV_FORMAS_PAGAMENTO_MULTIPLAS", "TBL_FINANCEIRO_TITULOS_ARECEBER" }.Select(t => Convert.ToInt32(Valor("SELECT COUNT(*) FROM " + t))));
+            Assert.Equal(6, Directory.GetFiles(Importacao, "*1002*.JSON").Length);
+            Assert.NotEmpty(Linhas("SELECT DS_ERRO FROM TBL_PDV_LOG_STANDALONE"));
+        }
+
+        [Fact]
         public void CupomConhecidoCanceladoDevolveEstoqueEApagaFinanceiro()
         {
             Estoque();
@@ -147,7 +163,7 @@ namespace lantaFen.Tests
 
             new ImportacaoDemaisDocumentos().ImportarESalvar();
 
-            Assert.Equal("56", Assert.Single(Linhas("SELECT NR_DOCUMENTO FROM TBL_PDV_DEMAIS_DOCUMENTOS"))["NR_DOCUMENTO"]);
+            Assert.Equal(new[] { "55", "56" }, Linhas("SELECT NR_DOCUMENTO FROM TBL_PDV_DEMAIS_DOCUMENTOS ORDER BY NR_DOCUMENTO").Select(l => l["NR_DOCUMENTO"]));
             Assert.Contains(new LOG().ObterTodosLogs(null), l => l.DS_ERRO.Contains("CAMPO_INEXISTENTE"));
         }
 
@@ -170,6 +186,19 @@ namespace lantaFen.Tests
                 Assert.Equal("S05", Valor("SELECT DS_ALIQUOTA FROM TBL_PDV_REDUCAO_Z_ALIQUOTAS_ISSQN WHERE CD_LANCAMENTO = @p0", reducao));
             }
             Assert.Equal(2, Convert.ToInt32(Valor("SELECT COUNT(*) FROM TBL_PDV_REDUCAO_Z_ALIQUOTAS_ISSQN")));
+        }
+
+        [Fact]
+        public void ReducaoZQueNaoLigaOsCuponsReligaOGatilho()
+        {
+            Executar("INSERT INTO TBL_PDV (CD_IMPRESSORA, NR_CUPOM_FISCAL, CD_STATUS) VALUES (7, 1001, 1)");
+            Pacote("reducoes", ReducaoZ("2026-03-05", null, 1001, 900001));
+            Diversos.DescompactarDiretorio();
+
+            new ImportacaoReducaoZ().ImportarESalvar();
+
+            Executar("UPDATE TBL_PDV SET CD_STATUS = 2");
+            Assert.IsType<DateTime>(Valor("SELECT DT_ATUALIZACAO FROM TBL_PDV"));
         }
 
         [Fact]

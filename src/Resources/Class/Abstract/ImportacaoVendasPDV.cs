@@ -76,8 +76,8 @@ namespace lantaFen.Resources.Class.Abstract
 
         /// <summary>
         /// This method returns true when a row matching the query keys exists. It also records the
-        /// parent keys it finds, for use by the child tables. Any error is logged and gives false,
-        /// which makes the caller insert the record. The connection is always closed on exit.
+        /// parent keys it finds, for use by the child tables. Any error is logged and passed on,
+        /// so the record is neither updated nor inserted. The connection is always closed on exit.
         /// </summary>
         protected override bool VerificaSeRegistroExiste(string tabela, Dictionary<string, object> dados)
         {
@@ -112,7 +112,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -131,7 +131,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -150,7 +150,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -169,7 +169,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -190,7 +190,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -209,7 +209,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -224,7 +224,7 @@ namespace lantaFen.Resources.Class.Abstract
                         if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                             cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                         else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                            cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                            cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                         else
                             cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
 
@@ -282,6 +282,7 @@ namespace lantaFen.Resources.Class.Abstract
             {
                 // chaveDeConsulta is never assigned, so the logged field name is always empty.
                 DiversosDBServer.GravarLog(string.Format("Campo: {0};{1}", chaveDeConsulta, ex.Message), ex.ToString(), MethodInfo.GetCurrentMethod().Name);
+                throw;
             }
             finally
             {
@@ -332,7 +333,7 @@ namespace lantaFen.Resources.Class.Abstract
                             if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
                         }
@@ -447,7 +448,10 @@ namespace lantaFen.Resources.Class.Abstract
             }
             catch (Exception ex)
             {
+                // Passed on, so a receipt, reduction or receivable that was not saved leaves no
+                // key of an earlier one for its child records.
                 DiversosDBServer.GravarLog(ex.Message, ex.ToString(), MethodInfo.GetCurrentMethod().Name);
+                throw;
             }
             finally
             {
@@ -483,8 +487,8 @@ namespace lantaFen.Resources.Class.Abstract
 
         /// <summary>
         /// This method builds a parameterized INSERT from the record, leaving out key columns and
-        /// empty values. A field that fails to convert is logged and skipped, but its name may
-        /// already have been added to the column list. It returns the command without running it.
+        /// empty values. A field that fails to convert is logged and left out of the INSERT. It
+        /// returns the command without running it.
         /// </summary>
         protected virtual SqlCommand InserirNovoRegistro(string tabela, Dictionary<string, object> dados)
         {
@@ -504,17 +508,6 @@ namespace lantaFen.Resources.Class.Abstract
                         // a field whose name is part of a key column name is also left out.
                         if (Chaves.Where(c => c.Coluna.Contains(string.Format("{0}", item.Key))).ToList().Count == 0 && !string.IsNullOrWhiteSpace(item.Value.ToString()))
                         {
-                            if (string.IsNullOrEmpty(valores.ToString()))
-                            {
-                                campos.Append(string.Format("{0}", string.Format("{0}", item.Key)));
-                                valores.Append(string.Format("{0}", (string.Format("@{0}", item.Key))));
-                            }
-                            else
-                            {
-                                campos.Append(",\n").Append(string.Format("\t{0}", string.Format("{0}", item.Key)));
-                                valores.Append(",\n").Append(string.Format("\t{0}", (string.Format("@{0}", item.Key))));
-                            }
-
                             // Foreign keys to the parent receipt and receivable take the locally
                             // generated values when they are known; otherwise the file value is
                             // used.
@@ -549,6 +542,19 @@ namespace lantaFen.Resources.Class.Abstract
                             }
                             else
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = item.Value.ToString() });
+
+                            // The column joins the list only once its parameter is made, so a field
+                            // that fails above is left out of the INSERT.
+                            if (string.IsNullOrEmpty(valores.ToString()))
+                            {
+                                campos.Append(string.Format("{0}", string.Format("{0}", item.Key)));
+                                valores.Append(string.Format("{0}", (string.Format("@{0}", item.Key))));
+                            }
+                            else
+                            {
+                                campos.Append(",\n").Append(string.Format("\t{0}", string.Format("{0}", item.Key)));
+                                valores.Append(",\n").Append(string.Format("\t{0}", (string.Format("@{0}", item.Key))));
+                            }
                         }
                         else if (ChavesDeConsulta.Contains(string.Format("{0}", item.Key)) && !string.IsNullOrWhiteSpace(item.Value.ToString()))
                         {
@@ -559,7 +565,7 @@ namespace lantaFen.Resources.Class.Abstract
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Key.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Binary || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.VarBinary || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Image)
                             {
                                 byte[] Conteudo = System.Convert.FromBase64String(item.Value.ToString());

@@ -79,8 +79,9 @@ namespace calviFen.StandAlone.Resources.Class.Abstract
 
         /// <summary>
         /// Reads the table's columns and keys, then each record of the file in file order; a
-        /// record that fails is logged under fileLog and the next one goes on. The connections a
-        /// record opened are closed after it.
+        /// record that fails ends the file, which ImportarESalvar logs and leaves in place, so no
+        /// child file is imported against the key of another record. The connections a record
+        /// opened are closed after it.
         /// </summary>
         protected virtual void ProcessarImportacaoDoArquivo(string TabelaDeTrabalho, string fileLog, string arquivo)
         {
@@ -103,10 +104,6 @@ namespace calviFen.StandAlone.Resources.Class.Abstract
                         Atualizar(TabelaDeTrabalho, dados);
                     else
                         Inserir(TabelaDeTrabalho, string.Empty, dados);
-                }
-                catch (Exception e)
-                {
-                    GravarLog(e.Message, e.ToString(), fileLog);
                 }
                 finally
                 {
