@@ -46,7 +46,6 @@ namespace lantaFen
                 //Gravando Log
                 DiversosDBServer.GravarLog(e.Message, e.ToString(), MethodBase.GetCurrentMethod().Name);
             }
-            finally { }
         }
 
         /// <summary>
@@ -85,23 +84,12 @@ namespace lantaFen
                 // failure from a NULL value.
                 DiversosDBServer.GravarLog(e.Message, e.ToString(), MethodBase.GetCurrentMethod().Name);
             }
-            finally
-            {
-                myCommand = null;
-                db = null;
-            }
 
             return x_servidor_standalone;
         }
 
-        public class Banco : calviFen.StandAlone.Resources.Class.Abstract.BancoDeDados
+        public class Banco : BancoDeDados
         {
-            public abstract class BancoDeDados
-            {
-                protected BancoDeDados()
-                {
-                }
-            }
         }
     }
 }
