@@ -50,11 +50,11 @@ namespace lantaFen
                 {
                     if (ArquivoIntegrar)
                     {
-                        DateTime x = DateTime.Now;
+                        DateTime data = DateTime.Now;
                         // The parts are not zero padded, so for example 2024-03-05 09:07:02
                         // becomes 2024_3_5_9_7_2, and two runs in the same second produce the same
                         // name.
-                        NomeZip = x.Year.ToString() + "_" + x.Month.ToString() + "_" + x.Day.ToString() + "_" + x.Hour.ToString() + "_" + x.Minute.ToString() + "_" + x.Second.ToString();
+                        NomeZip = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
                         NomeZip = Configuracoes.CaminhoExportacao + @"\Entidades_" + NomeZip + ".zip";
 
                         calviFenZip.Compress.CompressDirectory(NomeZip, "", CaminhoArquivos);
@@ -135,7 +135,6 @@ namespace lantaFen
 
             // The reader is not closed if an exception is thrown earlier in this method.
             dr.Close();
-            dr = null;
         }
 
         /// <summary>
@@ -178,7 +177,6 @@ namespace lantaFen
             }
 
             dr.Close();
-            dr = null;
         }
 
         /// <summary>

@@ -40,8 +40,8 @@ namespace lantaFen
                     // stock creates no empty package.
                     if (ArquivoIntegrar)
                     {
-                        DateTime x = DateTime.Now;
-                        NomeZip = x.Year.ToString() + "_" + x.Month.ToString() + "_" + x.Day.ToString() + "_" + x.Hour.ToString() + "_" + x.Minute.ToString() + "_" + x.Second.ToString();
+                        DateTime data = DateTime.Now;
+                        NomeZip = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
                         NomeZip = Configuracoes.CaminhoExportacao + @"\Estoque_" + NomeZip + ".zip";
 
                         calviFenZip.Compress.CompressDirectory(NomeZip, "", CaminhoArquivos);
@@ -110,7 +110,6 @@ namespace lantaFen
 
             // The reader is only closed when the loop finishes without an exception.
             dr.Close();
-            dr = null;
         }
     }
 }

@@ -39,8 +39,8 @@ namespace lantaFen
                 {
                     if (ArquivoIntegrar)
                     {
-                        DateTime x = DateTime.Now;
-                        NomeZip = x.Year.ToString() + "_" + x.Month.ToString() + "_" + x.Day.ToString() + "_" + x.Hour.ToString() + "_" + x.Minute.ToString() + "_" + x.Second.ToString();
+                        DateTime data = DateTime.Now;
+                        NomeZip = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
                         NomeZip = Configuracoes.CaminhoExportacao + @"\Impressoras_" + NomeZip + ".zip";
 
                         calviFenZip.Compress.CompressDirectory(NomeZip, "", CaminhoArquivos);
@@ -162,7 +162,7 @@ namespace lantaFen
                 // Passed on as it is, with its type and stack trace.
                 throw;
             }
-            finally { if (dr != null) dr.Close(); dr = null; }
+            finally { if (dr != null) dr.Close(); }
 
         }
     }

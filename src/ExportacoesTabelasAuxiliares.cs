@@ -90,11 +90,11 @@ namespace lantaFen
                         // DateTime.Now is read once so that every part of the name comes from the
                         // same instant; reading Now for each part could mix values across a second
                         // or minute boundary.
-                        DateTime Now = System.DateTime.Now;
+                        DateTime data = DateTime.Now;
                         // The timestamp parts are not zero-padded, so 2017-03-05 09:07:04 gives
                         // "2017_3_5_9_7_4"; names are unique per second but do not sort by time as
                         // text.
-                        NomeZip = Now.Year.ToString() + "_" + Now.Month.ToString() + "_" + Now.Day.ToString() + "_" + Now.Hour.ToString() + "_" + Now.Minute.ToString() + "_" + Now.Second.ToString();
+                        NomeZip = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
                         NomeZip = Configuracoes.CaminhoExportacao + "\\TabelasAuxiliares_" + NomeZip + ".zip";
                         calviFenZip.Compress.CompressDirectory(NomeZip, "", CaminhoArquivos);
                     }
@@ -330,25 +330,24 @@ namespace lantaFen
             // The reader stays open while GerarJSONEstruraTabela runs for each row, so any query
             // made during the loop runs while this reader is still open.
             SqlCommand cmd = new SqlCommand(sql, CnBanco);
-            SqlDataReader Lista1 = cmd.ExecuteReader();
+            SqlDataReader dr = cmd.ExecuteReader();
 
-            while (Lista1.Read())
+            while (dr.Read())
             {
                 Arquivo = GerarJSONEstruraTabela(
 
-                 "  SELECT *  FROM DBO.TBL_CME WHERE CD_CME = " + Lista1[0] + "  ", "TBL_CME");
+                 "  SELECT *  FROM DBO.TBL_CME WHERE CD_CME = " + dr[0] + "  ", "TBL_CME");
 
                 if (Arquivo != null)
                 {
                     ArquivoIntegrar = true;
-                    GeraArquivo(CaminhoArquivos + "\\CME_" + Lista1[0] + ".JSON", Arquivo);
+                    GeraArquivo(CaminhoArquivos + "\\CME_" + dr[0] + ".JSON", Arquivo);
                 }
             }
 
             // The reader is closed only on a normal exit; if an exception is thrown inside the
             // loop the reader is not closed here.
-            Lista1.Close();
-            Lista1 = null;
+            dr.Close();
         }
         private void ExportarCarteira()
         {
@@ -500,24 +499,22 @@ namespace lantaFen
             }
 
             SqlCommand cmd = new SqlCommand(sql, CnBanco);
-            SqlDataReader Lista1 = cmd.ExecuteReader();
+            SqlDataReader dr = cmd.ExecuteReader();
 
-            // PARTE 1 DO PLANO DE CONTAS CONTABIL
-            while (Lista1.Read())
+            while (dr.Read())
             {
                 Arquivo = GerarJSONEstruraTabela(
 
-                 "  SELECT *  FROM DBO.SEL_STANDALONE_PLANOCONTAS WHERE CD_CONTA = " + Lista1[0] + "  ", "TBL_CONTABIL_PLANO_CONTAS");
+                 "  SELECT *  FROM DBO.SEL_STANDALONE_PLANOCONTAS WHERE CD_CONTA = " + dr[0] + "  ", "TBL_CONTABIL_PLANO_CONTAS");
 
                 if (Arquivo != null)
                 {
                     ArquivoIntegrar = true;
-                    GeraArquivo(CaminhoArquivos + "\\PlanoContas_" + Lista1[0] + ".JSON", Arquivo);
+                    GeraArquivo(CaminhoArquivos + "\\PlanoContas_" + dr[0] + ".JSON", Arquivo);
                 }
             }
 
-            Lista1.Close();
-            Lista1 = null;
+            dr.Close();
         }
         /// <summary>
         /// Account types are exported only in a full export.
@@ -553,11 +550,11 @@ namespace lantaFen
             }
 
             SqlCommand cmd = new SqlCommand(sql, CnBanco);
-            SqlDataReader Lista1 = cmd.ExecuteReader();
+            SqlDataReader dr = cmd.ExecuteReader();
 
-            while (Lista1.Read())
+            while (dr.Read())
             {
-                string ContaCorrente = Lista1[0].ToString();
+                string ContaCorrente = dr[0].ToString();
 
                 Arquivo = GerarJSONEstruraTabela(
 
@@ -570,8 +567,7 @@ namespace lantaFen
                 }
             }
 
-            Lista1.Close();
-            Lista1 = null;
+            dr.Close();
         }
         /// <summary>
         /// Server settings are exported only in a full export, and only the listed columns are
@@ -747,10 +743,10 @@ namespace lantaFen
             if (Arquivo != null)
             {
                 ArquivoIntegrar = true;
-                DateTime Now = System.DateTime.Now;
+                DateTime data = DateTime.Now;
                 // Same unpadded timestamp format as the incremental zip name; two runs within the
                 // same second would write the same file name.
-                string nomeArquivo = Now.Year.ToString() + "_" + Now.Month.ToString() + "_" + Now.Day.ToString() + "_" + Now.Hour.ToString() + "_" + Now.Minute.ToString() + "_" + Now.Second.ToString();
+                string nomeArquivo = data.Year.ToString() + "_" + data.Month.ToString() + "_" + data.Day.ToString() + "_" + data.Hour.ToString() + "_" + data.Minute.ToString() + "_" + data.Second.ToString();
                 GeraArquivo(CaminhoArquivos + "\\RegistrosExcluidos_" + nomeArquivo + ".JSON", Arquivo);
             }
         }

@@ -156,7 +156,6 @@ namespace lantaFen
                 }
             }
             rdr.Close();
-            rdr = null;
         }
         
     }

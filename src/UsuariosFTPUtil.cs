@@ -26,8 +26,6 @@ namespace lantaFen
                 }
             }
 
-            serializer = null;
-
             return lstUsuario;
         }
 
@@ -61,15 +59,12 @@ namespace lantaFen
             var element = XElement.Load("users.xml");
 
             // Throws NullReferenceException if an element has no username attribute.
-            XElement vWhEl = element.Elements().Where(p => p.Attribute("username").Value.Equals(NomeUser)).FirstOrDefault();
+            XElement usuario = element.Elements().Where(p => p.Attribute("username").Value.Equals(NomeUser)).FirstOrDefault();
 
-            if (vWhEl != null)
-                vWhEl.Remove();
+            if (usuario != null)
+                usuario.Remove();
 
             element.Save("users.xml");
-
-
-            vWhEl = null;
         }
     }
 
