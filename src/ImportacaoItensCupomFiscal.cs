@@ -71,7 +71,7 @@ namespace lantaFen
                                 // correctly when CD_PDV opened it.
                                 if (string.IsNullOrWhiteSpace(CamposParaInsercao.ToString()))
                                 {
-                                    CamposParaInsercao.Append($"{item.Key}");
+                                    CamposParaInsercao.Append(item.Key);
                                     valorParaInserir.Append($"@{item.Key}");
                                 }
                                 else
@@ -100,16 +100,16 @@ namespace lantaFen
                                 // Throws KeyNotFoundException if the file has a column the table's
                                 // type map does not know; the inner catch reports it with the
                                 // field name.
-                                if (TiposDeDadosDaTabela[$"{item.Key}"] == System.Data.SqlDbType.Bit)
+                                if (TiposDeDadosDaTabela[item.Key] == System.Data.SqlDbType.Bit)
                                 {
                                     comando.Parameters.Add(new SqlParameter
                                     {
                                         ParameterName = $"@{item.Key}",
-                                        SqlDbType = TiposDeDadosDaTabela[$"{item.Key}"],
+                                        SqlDbType = TiposDeDadosDaTabela[item.Key],
                                         Value = "1".Equals(item.Value) ? true : false
                                     });
                                 }
-                                else if (TiposDeDadosDaTabela[$"{item.Key}"] == System.Data.SqlDbType.Decimal || TiposDeDadosDaTabela[$"{item.Key}"] == System.Data.SqlDbType.Real)
+                                else if (TiposDeDadosDaTabela[item.Key] == System.Data.SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == System.Data.SqlDbType.Real)
                                 {
                                     // Decimal and Real values carry no explicit SqlDbType, so
                                     // ADO.NET infers the type from the value's runtime type.
@@ -124,7 +124,7 @@ namespace lantaFen
                                     comando.Parameters.Add(new SqlParameter
                                     {
                                         ParameterName = $"@{item.Key}",
-                                        SqlDbType = TiposDeDadosDaTabela[$"{item.Key}"],
+                                        SqlDbType = TiposDeDadosDaTabela[item.Key],
                                         Value = item.Value
                                     });
                                 }

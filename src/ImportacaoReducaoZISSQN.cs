@@ -68,7 +68,7 @@ namespace lantaFen
                             {
                                 if (string.IsNullOrWhiteSpace(colunas.ToString()))
                                 {
-                                    colunas.Append(string.Format(@"{0}", item.Key));
+                                    colunas.Append(item.Key);
                                     bindTags.Append(string.Format(@"@{0}", item.Key));
                                 }
                                 else
@@ -98,16 +98,16 @@ namespace lantaFen
 
                                 // A bit column is true only when the value is exactly the string
                                 // "1".
-                                if (TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)] == SqlDbType.Bit)
+                                if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
                                 {
                                     cmd.Parameters.Add(new SqlParameter
                                     {
                                         ParameterName = string.Format("@{0}", item.Key),
-                                        SqlDbType = TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)],
+                                        SqlDbType = TiposDeDadosDaTabela[item.Key],
                                         Value = ("1".Equals(item.Value) ? true : false)
                                     });
                                 }
-                                else if (TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)] == SqlDbType.Real)
+                                else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 {
                                     cmd.Parameters.Add(new SqlParameter
                                     {
@@ -120,7 +120,7 @@ namespace lantaFen
                                     cmd.Parameters.Add(new SqlParameter
                                     {
                                         ParameterName = string.Format("@{0}", item.Key),
-                                        SqlDbType = TiposDeDadosDaTabela[string.Format(@"{0}", item.Key)],
+                                        SqlDbType = TiposDeDadosDaTabela[item.Key],
                                         Value = item.Value
                                     });
                                 }
@@ -157,7 +157,7 @@ namespace lantaFen
         protected override List<string> ObterListaDeArquivos(string arquivo)
         {
             string filtro = string.Format(@"{0}{1}_{2}_{3}_",
-                string.Format(@"{0}", arquivo.EndsWith("_") ? arquivo : (arquivo + "_")),
+                arquivo.EndsWith("_") ? arquivo : (arquivo + "_"),
                 DadosDoArquivoDaReducao[1],
                 DadosDoArquivoDaReducao[2],
                 DadosDoArquivoDaReducao[3]);

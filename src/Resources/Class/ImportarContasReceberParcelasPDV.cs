@@ -54,7 +54,7 @@ namespace lantaFen.Resources.Class
            // DadosdoArquivoCupom must hold at least five parts; parts 1 to 4 follow the prefix,
            // each closed by an underscore.
            var filtroArquivo = String.Format("{0}{1}_{2}_{3}_{4}_",
-                    String.Format("{0}", arquivo.EndsWith("_") ? arquivo : arquivo + "_"),
+                    arquivo.EndsWith("_") ? arquivo : arquivo + "_",
                     DadosdoArquivoCupom[1],
                     DadosdoArquivoCupom[2],
                     DadosdoArquivoCupom[3],
@@ -62,7 +62,7 @@ namespace lantaFen.Resources.Class
 
             // A filter already containing JSON is used as given; otherwise any file starting with
             // the filter and ending in .JSON matches, searched in all subfolders.
-            return (Directory.GetFiles(Configuracoes.CaminhoImportacao, filtroArquivo.Contains("JSON") ? String.Format("{0}", filtroArquivo) : String.Format("{0}*.JSON",filtroArquivo ), SearchOption.AllDirectories).AsParallel().AsEnumerable()).ToList();
+            return (Directory.GetFiles(Configuracoes.CaminhoImportacao, filtroArquivo.Contains("JSON") ? filtroArquivo : String.Format("{0}*.JSON",filtroArquivo ), SearchOption.AllDirectories).AsParallel().AsEnumerable()).ToList();
         }
 
     }

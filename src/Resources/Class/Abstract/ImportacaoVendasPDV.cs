@@ -109,12 +109,12 @@ namespace lantaFen.Resources.Class.Abstract
                             // the file.
                             if ("CD_PDV".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     else if ("TBL_PDV_FORMAS_PAGAMENTO_MULTIPLAS".Equals(tabela) && Cd_PDV > 0)
@@ -128,12 +128,12 @@ namespace lantaFen.Resources.Class.Abstract
 
                             if ("CD_PDV".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     else if ("TBL_FINANCEIRO_CONTA_CORRENTE_LANCAMENTOS_DIARIOS".Equals(tabela) && Cd_PDV > 0)
@@ -147,12 +147,12 @@ namespace lantaFen.Resources.Class.Abstract
 
                             if ("CD_PDV".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     else if ("TBL_FINANCEIRO_TITULOS_ARECEBER".Equals(tabela) && Cd_PDV > 0)
@@ -166,12 +166,12 @@ namespace lantaFen.Resources.Class.Abstract
 
                             if ("CD_PDV".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     else if ("TBL_FINANCEIRO_TITULOS_ARECEBER_PARCELAS".Equals(tabela) && Cd_PDV > 0 && Cd_Lancamento_FinanceiroCR > 0)
@@ -187,12 +187,12 @@ namespace lantaFen.Resources.Class.Abstract
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
                             else if ("CD_LANCAMENTO".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_Lancamento_FinanceiroCR });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     else if ("TBL_PDV_REDUCAO_Z_ALIQUOTAS_ICMS".Equals(tabela) && Cd_Lancamento_ReducaoZ > 0)
@@ -206,12 +206,12 @@ namespace lantaFen.Resources.Class.Abstract
 
                             if ("CD_LANCAMENTO".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_Lancamento_ReducaoZ });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     else if (ChavesDeConsulta.ToList().Count > 0 && ChavesDeConsulta.Contains(item.Key))
@@ -221,12 +221,12 @@ namespace lantaFen.Resources.Class.Abstract
                         else
                             valoresDasConsultas.Append(string.Format("AND {0} = {1}", item.Key, (string.Format("@{0}", item.Key)))).AppendLine();
 
-                        if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                            cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                        else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                        if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                            cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                        else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                             cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                         else
-                            cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                            cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
 
                         // The receipt number, series and date are kept from the parent lookup.
                         // ObterListaDeArquivos later uses Nr_Cupom to find the related files, and
@@ -306,7 +306,7 @@ namespace lantaFen.Resources.Class.Abstract
                     try
                     {
                         //  Atualização de CAMPOS que não fazem parte da PK e da PK Composta 
-                        if (!ChavesDeConsulta.Contains(string.Format("{0}", item.Key)) && Chaves.Where(c => c.Coluna.Contains(string.Format("{0}", item.Key))).ToList().Count == 0
+                        if (!ChavesDeConsulta.Contains(item.Key) && Chaves.Where(c => c.Coluna.Contains(item.Key)).ToList().Count == 0
                             && !string.IsNullOrWhiteSpace(item.Value.ToString()))
                         {
                             if (string.IsNullOrEmpty(camposParaAtualizar.ToString()))
@@ -315,27 +315,27 @@ namespace lantaFen.Resources.Class.Abstract
                                 camposParaAtualizar.Append(",\n")
                                 .Append(string.Format("\t{0} = {1}", item.Key, (string.Format("@{0}_NEWVALUE", item.Key))));
 
-                            if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}_NEWVALUE", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(item.Value.ToString()) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}_NEWVALUE", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(item.Value.ToString()) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}_NEWVALUE", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}_NEWVALUE", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = item.Value.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}_NEWVALUE", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = item.Value.ToString() });
                         }
                         //  Atualização das Chaves do Modelo
-                        else if (ChavesDeConsulta.Contains(string.Format("{0}", item.Key)) && !string.IsNullOrWhiteSpace(item.Value.ToString()))
+                        else if (ChavesDeConsulta.Contains(item.Key) && !string.IsNullOrWhiteSpace(item.Value.ToString()))
                         {
                             if (string.IsNullOrEmpty(valoresDasConsultas.ToString()))
                                 valoresDasConsultas.Append(string.Format("{0} = {1} ", item.Key, (string.Format("@{0}", item.Key))));
                             else
                                 valoresDasConsultas.Append(string.Format("\n\tAND {0} = {1}", item.Key, (string.Format("@{0}", item.Key))));
 
-                            if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
                     }
                     catch (Exception ex)
@@ -506,7 +506,7 @@ namespace lantaFen.Resources.Class.Abstract
                         // Key columns are left out of the column list, so identity values come
                         // from this database. The check uses Contains on the key's column name, so
                         // a field whose name is part of a key column name is also left out.
-                        if (Chaves.Where(c => c.Coluna.Contains(string.Format("{0}", item.Key))).ToList().Count == 0 && !string.IsNullOrWhiteSpace(item.Value.ToString()))
+                        if (Chaves.Where(c => c.Coluna.Contains(item.Key)).ToList().Count == 0 && !string.IsNullOrWhiteSpace(item.Value.ToString()))
                         {
                             // Foreign keys to the parent receipt and receivable take the locally
                             // generated values when they are known; otherwise the file value is
@@ -515,17 +515,17 @@ namespace lantaFen.Resources.Class.Abstract
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
                             else if ("CD_LANCAMENTO".Equals(item.Key) && Cd_Lancamento_FinanceiroCR > 0)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_Lancamento_FinanceiroCR });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(item.Value.ToString()) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(item.Value.ToString()) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Binary || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.VarBinary || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Image)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Binary || TiposDeDadosDaTabela[item.Key] == SqlDbType.VarBinary || TiposDeDadosDaTabela[item.Key] == SqlDbType.Image)
                             {
                                 // Binary columns are sent in the JSON as Base64 text.
                                 byte[] Conteudo = System.Convert.FromBase64String(item.Value.ToString());
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Conteudo });
                             }
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.DateTime || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.DateTime2)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.DateTime || TiposDeDadosDaTabela[item.Key] == SqlDbType.DateTime2)
                             {
                                 // Dates are parsed with the current culture and sent as "yyyyMMdd
                                 // HH:mm:ss" text. SQL Server reads that format the same way
@@ -541,37 +541,37 @@ namespace lantaFen.Resources.Class.Abstract
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = System.Data.SqlTypes.SqlInt32.Null });
                             }
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = item.Value.ToString() });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = item.Value.ToString() });
 
                             // The column joins the list only once its parameter is made, so a field
                             // that fails above is left out of the INSERT.
                             if (string.IsNullOrEmpty(valores.ToString()))
                             {
-                                campos.Append(string.Format("{0}", string.Format("{0}", item.Key)));
-                                valores.Append(string.Format("{0}", (string.Format("@{0}", item.Key))));
+                                campos.Append(item.Key);
+                                valores.Append(string.Format("@{0}", item.Key));
                             }
                             else
                             {
-                                campos.Append(",\n").Append(string.Format("\t{0}", string.Format("{0}", item.Key)));
+                                campos.Append(",\n").Append(string.Format("\t{0}", item.Key));
                                 valores.Append(",\n").Append(string.Format("\t{0}", (string.Format("@{0}", item.Key))));
                             }
                         }
-                        else if (ChavesDeConsulta.Contains(string.Format("{0}", item.Key)) && !string.IsNullOrWhiteSpace(item.Value.ToString()))
+                        else if (ChavesDeConsulta.Contains(item.Key) && !string.IsNullOrWhiteSpace(item.Value.ToString()))
                         {
                             if (Cd_PDV > 0 && "CD_PDV".Equals(item.Key))
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_PDV });
                             else if ("CD_LANCAMENTO".Equals(item.Key) && Cd_Lancamento_FinanceiroCR > 0)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Cd_Lancamento_FinanceiroCR });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Bit)
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = ("1".Equals(dados[string.Format("{0}", item.Key)]) ? true : false) });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Decimal || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Real)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Bit)
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = ("1".Equals(dados[item.Key]) ? true : false) });
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Decimal || TiposDeDadosDaTabela[item.Key] == SqlDbType.Real)
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = item.Value.ToString() });
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Binary || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.VarBinary || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.Image)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.Binary || TiposDeDadosDaTabela[item.Key] == SqlDbType.VarBinary || TiposDeDadosDaTabela[item.Key] == SqlDbType.Image)
                             {
                                 byte[] Conteudo = System.Convert.FromBase64String(item.Value.ToString());
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = Conteudo });
                             }
-                            else if (TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.DateTime || TiposDeDadosDaTabela[string.Format("{0}", item.Key)] == SqlDbType.DateTime2)
+                            else if (TiposDeDadosDaTabela[item.Key] == SqlDbType.DateTime || TiposDeDadosDaTabela[item.Key] == SqlDbType.DateTime2)
                             {
                                 DateTime dtConvertido = System.Convert.ToDateTime(item.Value.ToString());
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = dtConvertido.ToString("yyyyMMdd HH:mm:ss") });
@@ -581,7 +581,7 @@ namespace lantaFen.Resources.Class.Abstract
                                 cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), Value = System.Data.SqlTypes.SqlInt32.Null });
                             }
                             else
-                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[string.Format("{0}", item.Key)], Value = dados[string.Format("{0}", item.Key)] });
+                                cnCmd.Parameters.Add(new SqlParameter { ParameterName = string.Format("@{0}", item.Key), SqlDbType = TiposDeDadosDaTabela[item.Key], Value = dados[item.Key] });
                         }
 
                         // The company and branch are taken from the inserted record, for the stock
@@ -617,7 +617,7 @@ namespace lantaFen.Resources.Class.Abstract
             // the pattern is name*receipt*.JSON; for example, "VENDA" with receipt 123 gives
             // "VENDA*123*.JSON". All subfolders of the import path are searched. AsParallel does
             // not keep the original order of the results.
-            return Directory.GetFiles(Configuracoes.CaminhoImportacao, arquivo.Contains("JSON") ? string.Format("{0}", arquivo) : string.Format("{0}*{1}*.JSON", arquivo, Nr_Cupom), SearchOption.AllDirectories).AsEnumerable().AsParallel().ToList();
+            return Directory.GetFiles(Configuracoes.CaminhoImportacao, arquivo.Contains("JSON") ? arquivo : string.Format("{0}*{1}*.JSON", arquivo, Nr_Cupom), SearchOption.AllDirectories).AsEnumerable().AsParallel().ToList();
         }
     }
 }
