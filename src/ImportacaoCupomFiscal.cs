@@ -124,7 +124,6 @@ namespace lantaFen
         /// </summary>
         private void ExcluirContasReceber(int CdPDV)
         {
-            var comandoDeAtualizacao = CnBanco.CreateCommand();
             var CRecebers = new ContasReceber();
             // Uses the receipt key of this object, not the CdPDV parameter.
             foreach (var item in CRecebers.ObterContasReceber(Cd_PDV))
@@ -145,7 +144,6 @@ namespace lantaFen
 
         private void ExcluirLancamentoDiario(int CdPDV)
         {
-            var comandoDeAtualizacao = CnBanco.CreateCommand();
             var lancamentos = new LancamentosDiarios();
             foreach (var item in lancamentos.ObterLancamentosDiarios(Cd_PDV))
             {
@@ -157,11 +155,7 @@ namespace lantaFen
 
         private void AtualizarEstoque(int CdPDV)
         {
-            var comandoDeAtualizacaoPSEstoque = CnBanco.CreateCommand();
-
-            var pdv = new PDV();
-
-            pdv = PDV.ObterVendaPDV(Cd_PDV);
+            var pdv = PDV.ObterVendaPDV(Cd_PDV);
 
             var itens = new ItemPDV();
 
@@ -174,7 +168,7 @@ namespace lantaFen
                 // Overwrites the Dt_Cupom field of the instance as a side effect.
                 Dt_Cupom = data.ToString("yyyyMMdd");
 
-                comandoDeAtualizacaoPSEstoque = CnBanco.CreateCommand();
+                var comandoDeAtualizacaoPSEstoque = CnBanco.CreateCommand();
                 comandoDeAtualizacaoPSEstoque.CommandText = $" EXEC [PROCEDURE_CALCULA_ESTOQUE] {pdv.CD_EMPRESA} , 44, {Cd_PDV} , {item.CD_ID} , '{Dt_Cupom}',{pdv.CD_FILIAL},{item.CD_MATERIAL}";
                 comandoDeAtualizacaoPSEstoque.ExecuteNonQuery();
             }

@@ -88,7 +88,6 @@ namespace lantaFen
                 // The update trigger is off during this bulk update; finally switches it back on,
                 // also after an error.
                 HabilitarOuDesabilitarTriggerRegAtualizarPDV(false);
-                var cmd = CnBanco.CreateCommand();
                 Int64 nr_DocumentoInicial = 0;
                 Int64 nr_DocumentoFinal = 0;
 
@@ -183,8 +182,8 @@ namespace lantaFen
                 SqlCommand cmd = CnBanco.CreateCommand();
                 cmd.CommandText = string.Format(@"SELECT * FROM dbo.{0} WHERE {1}", tabela, consulta);
                 // Leaves the reader open; the caller has to dispose of it.
-                cmd.Parameters.AddWithValue("@NR_SERIE", (object)DadosDoArquivo[1] ?? string.Empty);
-                cmd.Parameters.AddWithValue("@DT_MOVIMENTO", (object)DadosDoArquivo[2] ?? string.Empty);
+                cmd.Parameters.AddWithValue("@NR_SERIE", DadosDoArquivo[1] ?? string.Empty);
+                cmd.Parameters.AddWithValue("@DT_MOVIMENTO", DadosDoArquivo[2] ?? string.Empty);
                 rdr = cmd.ExecuteReader();
             }
             catch (Exception e)

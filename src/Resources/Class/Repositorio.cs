@@ -31,7 +31,7 @@ namespace lantaFen.Resources.Class
         {
             // Throws when T has no Table attribute, because the cast attribute is then null and
             // its Name is read.
-            Tabela = (((TableAttribute)typeof(T).GetCustomAttributes(typeof(TableAttribute), false).FirstOrDefault())).Name;
+            Tabela = ((TableAttribute)typeof(T).GetCustomAttributes(typeof(TableAttribute), false).FirstOrDefault()).Name;
         }
 
         #region | Select |

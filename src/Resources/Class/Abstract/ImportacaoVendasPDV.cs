@@ -364,8 +364,6 @@ namespace lantaFen.Resources.Class.Abstract
             SqlCommand cnCmd = new SqlCommand();
             try
             {
-                cnCmd = CnBanco.CreateCommand();
-
                 if ("TBL_PDV".Equals(tabela))
                 {
                     // The update trigger is switched off only for the length of this insert. The
@@ -393,10 +391,8 @@ namespace lantaFen.Resources.Class.Abstract
                 }
 
 
-                cnCmd = CnBanco.CreateCommand();
-                // The command built by InserirNovoRegistro replaces the one created just above.
-                // The parameters filled from the record travel with it, so the INSERT runs with
-                // them.
+                // The parameters filled from the record travel with the command built by
+                // InserirNovoRegistro, so the INSERT runs with them.
                 cnCmd = InserirNovoRegistro(tabela, dados);
                 cnCmd.ExecuteNonQuery();
 
