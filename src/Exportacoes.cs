@@ -1,5 +1,4 @@
 using calviFen.StandAlone.Resources.Class.Abstract;
-using calviFenZip;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -1,4 +1,3 @@
-using calviFen.StandAlone.Resources.Class;
 using calviFen.StandAlone.Resources.Class.Abstract;
 using System;
 using System.Data.SqlClient;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Data.SqlClient;
-using calviFen.StandAlone.Resources.Class;
 using calviFen.StandAlone.Resources.Class.Abstract;
 using static calviFenZip.DiversosExtrair;
 using static calviFenZip.Compress;

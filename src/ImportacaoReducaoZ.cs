@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using calviFen.StandAlone.Resources.Class;
 using lantaFen.Resources.Class.Abstract;
 
 namespace lantaFen

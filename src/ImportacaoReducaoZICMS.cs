@@ -4,8 +4,6 @@ using System.Data;
 using System.Text;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using System.Windows.Forms;
-using calviFen.StandAlone.Resources.Class;
 using lantaFen.Resources.Class.Abstract;
 
 namespace lantaFen

@@ -4,7 +4,6 @@ using System.Data;
 using System.Text;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using calviFen.StandAlone.Resources.Class;
 using lantaFen.Resources.Class.Abstract;
 
 namespace lantaFen

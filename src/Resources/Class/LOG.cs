@@ -1,5 +1,4 @@
 using lantaFen.Resources.Class.Extensions;
-using lantaFen.Resources.Class.Utilitarios;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq.Mapping;

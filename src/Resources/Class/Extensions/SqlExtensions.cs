@@ -1,5 +1,4 @@
 using calviFen.StandAlone.Resources.Class;
-using calviFen.StandAlone.Resources.Class.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Data;
