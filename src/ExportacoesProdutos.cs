@@ -24,8 +24,8 @@ namespace lantaFen
         private string NomeZip;
 
         /// <summary>
-        /// Becomes true as soon as any exporter writes a file. The shown code only ever sets it to
-        /// true. An incremental run uses it to decide whether a zip is built at all.
+        /// Becomes true as soon as any exporter writes a file, and is never set back to false. An
+        /// incremental run uses it to decide whether a zip is built at all.
         /// </summary>
         private bool ArquivoIntegrar;
 
@@ -384,9 +384,8 @@ namespace lantaFen
                 SQLMATERIAIS = " SELECT  CD_MATERIAL FROM DBO.TBL_MATERIAIS WHERE X_ATIVO = 1 AND DT_ATUALIZACAO >= CONVERT(DATETIME, '" + Configuracoes.DataExportacao.ToString("yyyy-MM-dd HH:mm") + "', 102)  ORDER BY CD_MATERIAL  ";
             }
 
-            // This reader stays open while GerarJSONEstruraTabela runs further queries. The
-            // connection must therefore accept a second command while a reader is active
-            // (MultipleActiveResultSets in SqlClient).
+            // This reader stays open while GerarJSONEstruraTabela runs further queries, each on
+            // a connection of its own.
             SqlCommand dbCommand = new SqlCommand(SQLMATERIAIS, CnBanco);
             SqlDataReader regBanco = dbCommand.ExecuteReader();
 

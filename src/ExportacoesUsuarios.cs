@@ -137,8 +137,7 @@ namespace lantaFen
                 query = " SELECT CD_CODUSUARIO FROM DBO.TBL_USUARIOS  WHERE DT_ATUALIZACAO >= CONVERT(DATETIME, '" + Configuracoes.DataExportacao.ToString("yyyy-MM-dd HH:mm") + "', 102) ";
             }
             SqlCommand cmd = new SqlCommand(query, CnBanco);
-            // The reader stays open while each user's row is fetched on the same connection, so
-            // this depends on that connection allowing more than one open reader.
+            // The reader stays open while each user's row is fetched on a connection of its own.
             SqlDataReader rdr = cmd.ExecuteReader();
             while (rdr.Read())
             {
