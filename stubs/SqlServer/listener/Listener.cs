@@ -53,7 +53,7 @@ static class Program
 sealed class Session
 {
     const byte Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF;
-    const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttn = 0x20;
+    internal const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttn = 0x20;
     static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
     static int connections;
 
@@ -596,7 +596,7 @@ sealed class Tokens
     public bool EndLastDone()
     {
         if (lastDone < 0) return false;
-        m.GetBuffer()[lastDone] &= unchecked((byte)~0x01);
+        m.GetBuffer()[lastDone] &= unchecked((byte)~Session.DoneMore);
         return true;
     }
 
