@@ -30,9 +30,7 @@ namespace lantaFen
                 if (Configuracoes.TipoExportacao == 0)
                 {
                     NomeZip = Path.Combine(Configuracoes.CaminhoExportacao, "Estoque.zip");
-                    // Builds the same path as NomeZip from the configured folder and a fixed file
-                    // name.
-                    calviFenZip.Compress.CompressDirectory(Configuracoes.CaminhoExportacao + "\\Estoque.zip", "", CaminhoArquivos);
+                    calviFenZip.Compress.CompressDirectory(NomeZip, "", CaminhoArquivos);
                 }
                 else
                 {
